@@ -158,24 +158,4 @@ namespace Lorvivo.XmlDataEntry.Configuration
 
   }
 
-  /// <summary>
-  /// Entries are written as ItemHint elements.
-  /// </summary>
-  [ConfigurationCollection(typeof(ItemHintElement), AddItemName = "ItemHint")]
-  public class ItemHintsCollection : ConfigurationElementCollection
-  {
-    protected override ConfigurationElement CreateNewElement()
-    {
-      return new ItemHintElement();
-    }
-
-    /// <summary>
-    /// Keyed by the Item attribute, so two entries with the same Item map to one key.
-    /// </summary>
-    protected override object GetElementKey(ConfigurationElement element)
-    {
-      return ((ItemHintElement)element).Name;
-    }
-  }
-
 }

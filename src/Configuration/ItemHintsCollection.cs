@@ -3,7 +3,8 @@ using System.Configuration;
 namespace Lorvivo.XmlDataEntry.Configuration
 {
     /// <summary>
-    /// Entries are ItemHint tags keyed by FieldName, so a field may carry only one hint.
+    /// Entries are ItemHint tags keyed by Name (the Item attribute), so an item may carry only one
+    /// hint.
     /// </summary>
     [ConfigurationCollection(typeof(ItemHintElement), AddItemName = "ItemHint")]
     public class ItemHintsCollection : ConfigurationElementCollection
@@ -15,7 +16,7 @@ namespace Lorvivo.XmlDataEntry.Configuration
 
         protected override object GetElementKey(ConfigurationElement element)
         {
-            return ((ItemHintElement)element).FieldName;
+            return ((ItemHintElement)element).Name;
         }
 
     }

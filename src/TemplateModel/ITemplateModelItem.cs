@@ -103,7 +103,7 @@ namespace Lorvivo.XmlDataEntry.TemplateModel
         ITemplateModelItem FindItem(String name);
 
         /// <summary>
-        /// Matches each hint by FieldName and assigns it to Hint; items without a matching hint
+        /// Matches each hint by Name and assigns it to Hint; items without a matching hint
         /// keep their current Hint.
         /// </summary>
         void ApplyHints(ItemHintsCollection itemHints);

@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+
+namespace Lorvivo.XmlDataEntry.TemplateModel
+{
+    /// <summary>
+    /// A list of child template items; TemplateModelItemList is the implementation.
+    /// </summary>
+    public interface ITemplateItemList : IList<ITemplateModelItem>
+    {
+    }
+}
