@@ -117,7 +117,7 @@ namespace Lorvivo.XmlDataEntry.Schema
     /// </summary>
     public void CheckForUpdates()
     {
-      _schemaSet = new XmlSchemaSet();
+      _schemaSet = new XmlSchemaSet { XmlResolver = new XmlUrlResolver() };
       IStatusNotifyService statusNotifier = (IStatusNotifyService)TypeManager.Instance.GetService(typeof(IStatusNotifyService));
       ReadState();
       // With no update URIs, nothing is added and Compile runs on an empty set.
@@ -339,7 +339,7 @@ namespace Lorvivo.XmlDataEntry.Schema
       {
         string cachePath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
 
-        cachePath = Path.Combine(cachePath, "Schema\\" + RecordCode);
+        cachePath = Path.Combine(cachePath, "Schema", RecordCode);
         if (!Directory.Exists(cachePath))
         {
           cachePath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
@@ -360,8 +360,8 @@ namespace Lorvivo.XmlDataEntry.Schema
     }
 
     /// <summary>
-    /// The trailing backslash makes the folder the base URI, so relative schemaLocation values
-    /// resolve to files in the cache folder.
+    /// The trailing directory separator makes the folder the base URI, so relative schemaLocation
+    /// values resolve to files in the cache folder.
     /// </summary>
     private void AddSchema(string pathName)
     {
@@ -369,7 +369,7 @@ namespace Lorvivo.XmlDataEntry.Schema
       {
         XmlReaderSettings settings = new XmlReaderSettings();
         using (XmlReader xmlReader = XmlReader.Create(textReader, settings,
-          Path.GetDirectoryName(pathName) + "\\"))
+          Path.GetDirectoryName(pathName) + Path.DirectorySeparatorChar))
         {
           // With a null validation handler, schema errors throw XmlSchemaException.
           XmlSchema schema = XmlSchema.Read(xmlReader, null);
