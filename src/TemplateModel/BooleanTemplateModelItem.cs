@@ -7,7 +7,7 @@ namespace Lorvivo.XmlDataEntry.TemplateModel
     /// </summary>
     public class BooleanTemplateModelItem : TemplateModelItemBase
     {
-        public BooleanTemplateModelItem(ITemplateModelItem parent, SchemaElementInfo info, bool nullable) : 
+        public BooleanTemplateModelItem(ITemplateModelItem parent, ISchemaItemInfo info, bool nullable) : 
             base(parent, info, nullable)
         {
         }

@@ -7,7 +7,7 @@ namespace Lorvivo.XmlDataEntry.TemplateModel
     /// </summary>
     public class DateTemplateModelItem : TemplateModelItemBase
     {
-        public DateTemplateModelItem(ITemplateModelItem parent, SchemaElementInfo info, bool nullable) : 
+        public DateTemplateModelItem(ITemplateModelItem parent, ISchemaItemInfo info, bool nullable) : 
             base(parent, info, nullable)
         {
         }

@@ -7,7 +7,7 @@ namespace Lorvivo.XmlDataEntry.TemplateModel
 {
     public class DecimalTemplateModelItem : TemplateModelItemBase
     {
-        public DecimalTemplateModelItem(ITemplateModelItem parent, SchemaElementInfo entry, bool nullable) : 
+        public DecimalTemplateModelItem(ITemplateModelItem parent, ISchemaItemInfo entry, bool nullable) : 
             base(parent, entry, nullable)
         {
         }

@@ -7,7 +7,7 @@ namespace Lorvivo.XmlDataEntry.TemplateModel
 {
     public class IntegerTemplateModelItem : TemplateModelItemBase
     {
-        public IntegerTemplateModelItem(ITemplateModelItem parent, SchemaElementInfo info, bool nullable) : 
+        public IntegerTemplateModelItem(ITemplateModelItem parent, ISchemaItemInfo info, bool nullable) : 
             base(parent, info, nullable)
         {
         }

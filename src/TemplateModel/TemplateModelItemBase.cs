@@ -23,7 +23,8 @@ namespace Lorvivo.XmlDataEntry.TemplateModel
         {
             _itemsList = new TemplateModelItemList();
             _parent = parent;
-            _itemType = TemplateModelItemType.Element;
+            _itemType = parent == null ? TemplateModelItemType.None
+                : info is SchemaAttributeInfo ? TemplateModelItemType.Attribute : TemplateModelItemType.Element;
             _schemaItemInfo = info;
             _nullable = nullable;
 			_constraints = new List<UniqueConstraint>();

@@ -157,6 +157,7 @@ namespace Lorvivo.XmlDataEntry.TemplateModel
             }
             else if(TryParse("@") && _context.Enter(TryParseNameTest))
             {
+                Navigate(_context.Token);
                 _matches.Add(_context.CurrentItem);
                 return true;
             }
@@ -278,8 +279,8 @@ namespace Lorvivo.XmlDataEntry.TemplateModel
         {
             // First and later name characters are matched separately. Both sets include ":", so a
             // prefixed name such as "p:x" can be consumed whole by this rule.
-            Regex r1 = new Regex(@"\G(:|[A-Z]|_|[a-z]|[\u00C0-\u00D6]|[\u00D8-\u00F6]|[\u00F8-\u02FF]|[\u0370-\u037D]|[\u037F-\u1FFF]|[\u200C-\u200D]|[\u2070-\u218F]|[\u2C00-\u2FEF]|[\u3001-\uD7FF]|[\uF900-\uFDCF]|[\uFDF0-\uFFFD]|[\x10000-\xEFFFF])");
-            Regex r2 = new Regex(@"\G(:|[A-Z]|_|[a-z]|[\u00C0-\u00D6]|[\u00D8-\u00F6]|[\u00F8-\u02FF]|[\u0370-\u037D]|[\u037F-\u1FFF]|[\u200C-\u200D]|[\u2070-\u218F]|[\u2C00-\u2FEF]|[\u3001-\uD7FF]|[\uF900-\uFDCF]|[\uFDF0-\uFFFD]|[\x10000-\xEFFFF]|-|\.|[0-9]|\xB7|[\u0300-\u036F]|[\u203F-\u2040])");
+            Regex r1 = new Regex(@"\G(:|[A-Z]|_|[a-z]|[\u00C0-\u00D6]|[\u00D8-\u00F6]|[\u00F8-\u02FF]|[\u0370-\u037D]|[\u037F-\u1FFF]|[\u200C-\u200D]|[\u2070-\u218F]|[\u2C00-\u2FEF]|[\u3001-\uD7FF]|[\uF900-\uFDCF]|[\uFDF0-\uFFFD]|[\uD800-\uDB7F][\uDC00-\uDFFF])");
+            Regex r2 = new Regex(@"\G(:|[A-Z]|_|[a-z]|[\u00C0-\u00D6]|[\u00D8-\u00F6]|[\u00F8-\u02FF]|[\u0370-\u037D]|[\u037F-\u1FFF]|[\u200C-\u200D]|[\u2070-\u218F]|[\u2C00-\u2FEF]|[\u3001-\uD7FF]|[\uF900-\uFDCF]|[\uFDF0-\uFFFD]|[\uD800-\uDB7F][\uDC00-\uDFFF]|-|\.|[0-9]|\xB7|[\u0300-\u036F]|[\u203F-\u2040])");
 
             if(this.TryParse(r1))
             {
