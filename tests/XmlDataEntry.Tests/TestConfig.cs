@@ -1,5 +1,10 @@
 using System;
 using System.Runtime.CompilerServices;
+using Xunit;
+
+// TypeManager is one process-wide registry, not made for concurrent use; several test classes
+// register in it or read from it, so they run one after another.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace Lorvivo.XmlDataEntry.Tests
 {
