@@ -367,7 +367,7 @@ namespace Lorvivo.XmlDataEntry.UserDocumentModel
         {
             if (!CanRemove())
             {
-                throw new InvalidOperationException(String.Format("Can't remove {0} from {1}", Label, Label));
+                throw new InvalidOperationException(String.Format("Can't remove {0} from {1}", Label, Parent?.Label));
             }
 
             Parent.RemoveItem(this);

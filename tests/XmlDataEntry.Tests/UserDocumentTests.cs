@@ -131,7 +131,8 @@ namespace Lorvivo.XmlDataEntry.Tests
             Assert.Equal(1m, doc.CountOf(personTemplate));
             Assert.Equal("Bob Smyth", Child(doc.Items[1], "FullName").Value);
             Assert.False(doc.Items[1].CanRemove());
-            Assert.Throws<InvalidOperationException>(() => doc.Items[1].Remove());
+            InvalidOperationException error = Assert.Throws<InvalidOperationException>(() => doc.Items[1].Remove());
+            Assert.Equal("Can't remove " + doc.Items[1].Label + " from " + doc.Label, error.Message);
             Assert.True(doc.Dirty);
         }
 
