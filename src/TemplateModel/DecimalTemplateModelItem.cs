@@ -1,5 +1,6 @@
 using System;
 using System.Collections.ObjectModel;
+using System.Globalization;
 using System.Xml.Schema;
 using Lorvivo.XmlDataEntry.Framework.Exceptions;
 
@@ -20,8 +21,8 @@ namespace Lorvivo.XmlDataEntry.TemplateModel
             get
             {
                 // Only a minInclusive facet counts; with none the full decimal range applies. Two
-                // or more such facets throw UnexpectedException. Facet text is parsed by
-                // Convert.ToDecimal under the current culture.
+                // or more such facets throw UnexpectedException. Facet text is schema text, so it is
+                // parsed under the invariant culture.
                 ReadOnlyCollection<XmlSchemaFacet> minFacets = GetFacets(typeof (XmlSchemaMinInclusiveFacet));
                 decimal min;
 
@@ -31,7 +32,7 @@ namespace Lorvivo.XmlDataEntry.TemplateModel
                         min = decimal.MinValue;
                         break;
                     case 1:
-                        min = Convert.ToDecimal(minFacets[0].Value);
+                        min = Convert.ToDecimal(minFacets[0].Value, CultureInfo.InvariantCulture);
                         break;
                     default:
                         throw new UnexpectedException();
@@ -56,7 +57,7 @@ namespace Lorvivo.XmlDataEntry.TemplateModel
                         max = decimal.MaxValue;
                         break;
                     case 1:
-                        max = Convert.ToDecimal(maxFacets[0].Value);
+                        max = Convert.ToDecimal(maxFacets[0].Value, CultureInfo.InvariantCulture);
                         break;
                     default:
                         throw new UnexpectedException();

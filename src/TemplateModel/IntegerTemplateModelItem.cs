@@ -1,5 +1,6 @@
 using System;
 using System.Collections.ObjectModel;
+using System.Globalization;
 using System.Xml.Schema;
 using Lorvivo.XmlDataEntry.Framework.Exceptions;
 
@@ -13,14 +14,14 @@ namespace Lorvivo.XmlDataEntry.TemplateModel
         }
 
         /// <summary>
-        /// A maxLength facet wins; otherwise the digit count of MaxValue, e.g. maxInclusive 999
-        /// gives (int)Log10(999)+1 = 3 and 1000 gives 4. With no bound the result is int.MaxValue.
+        /// A totalDigits facet wins; otherwise the length of MaxValue, e.g. maxInclusive 999 gives
+        /// 3, 1000 gives 4 and -5 gives 2. With no bound the result is int.MaxValue.
         /// </summary>
         public int MaxLength
         {
             get
             {
-                ReadOnlyCollection<XmlSchemaFacet> maxLengthFacets = GetFacets(typeof(XmlSchemaMaxLengthFacet));
+                ReadOnlyCollection<XmlSchemaFacet> maxLengthFacets = GetFacets(typeof(XmlSchemaTotalDigitsFacet));
                 int maxLength;
 
                 switch (maxLengthFacets.Count)
@@ -28,8 +29,8 @@ namespace Lorvivo.XmlDataEntry.TemplateModel
                     case 0:
                         if (MaxValue != int.MaxValue)
                         {
-                            // Count digits.
-                            maxLength = (int) Math.Log10(MaxValue) + 1;
+                            // Count digits, and a minus sign.
+                            maxLength = MaxValue.ToString(CultureInfo.InvariantCulture).Length;
                         }
                         else
                         {

@@ -25,16 +25,16 @@ namespace Lorvivo.XmlDataEntry.TemplateModel
 
             if (facet.Annotation != null)
             {
-                // The label is reset for every annotation item, so only the last item's
-                // documentation text survives. Several documentation elements do not accumulate.
+                // The label is reset for every documentation item, so only the last one's text
+                // survives. Several documentation elements do not accumulate.
                 foreach (XmlSchemaObject schemaObject in facet.Annotation.Items)
                 {
-                    _label = string.Empty;
-
                     XmlSchemaDocumentation documentation = schemaObject as XmlSchemaDocumentation;
 
                     if (documentation != null)
                     {
+                        _label = string.Empty;
+
                         foreach (XmlNode node in documentation.Markup)
                         {
                             // Non-blank text nodes are joined with no separator, so "Red" and "

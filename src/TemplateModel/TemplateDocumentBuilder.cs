@@ -1,4 +1,5 @@
 using System.Collections;
+using System.Collections.Generic;
 using System.Xml.Schema;
 using Lorvivo.XmlDataEntry.Configuration;
 using Lorvivo.XmlDataEntry.Framework.Exceptions;
@@ -14,6 +15,7 @@ namespace Lorvivo.XmlDataEntry.TemplateModel
         private SchemaElementInfo _elementInfos;
         private SchemaElementInfo _rootElement;
         private XmlSchemaSet _xmlSchemaSet;
+        private HashSet<XmlSchemaType> _expandingTypes;
 
         public TemplateModelDocument BuildDocument(XmlSchemaSet schemaSet)
         {
@@ -23,6 +25,7 @@ namespace Lorvivo.XmlDataEntry.TemplateModel
             _elementInfos = new SchemaElementInfo(null, null);
             _rootElement = null;
             _xmlSchemaSet = schemaSet;
+            _expandingTypes = new HashSet<XmlSchemaType>();
 
             return BuildDocument();
         }
@@ -134,7 +137,13 @@ namespace Lorvivo.XmlDataEntry.TemplateModel
                 SchemaElementInfo elementInfo = new SchemaElementInfo(element, new SchemaTypeInfo(complexType, FindTypeByName));
                 parent.ChildElements.Add(elementInfo);
 
-                BuildComposite(elementInfo, complexType.ContentTypeParticle);
+                // A type already being expanded further up, as in a recursive tree, is not expanded
+                // again, so the inner element is kept without children.
+                if (_expandingTypes.Add(complexType))
+                {
+                    BuildComposite(elementInfo, complexType.ContentTypeParticle);
+                    _expandingTypes.Remove(complexType);
+                }
             }
         }
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Text.RegularExpressions;
 
 namespace Lorvivo.XmlDataEntry.TemplateModel
@@ -74,11 +75,12 @@ namespace Lorvivo.XmlDataEntry.TemplateModel
         private bool ParseSelector()
         {
             // Alternatives joined by "|" each restart from the scope item, because Enter restores
-            // the item only on failure and the item popped on success is discarded.
+            // the item only on failure and keeps the item the previous path reached on success.
             if (TryParseSelectorPath())
             {
                 while (TryParse("|"))
                 {
+                    _context.CurrentItem = _baseItem;
                     if (!_context.Enter(TryParseSelectorPath)) return false;
                 }
                 return true;
@@ -99,6 +101,7 @@ namespace Lorvivo.XmlDataEntry.TemplateModel
             {
                 while(TryParse("|"))
                 {
+                    _context.CurrentItem = _baseItem;
                     if (!_context.Enter(TryParseFieldPath)) return false;
                 }
 
@@ -157,7 +160,7 @@ namespace Lorvivo.XmlDataEntry.TemplateModel
             }
             else if(TryParse("@") && _context.Enter(TryParseNameTest))
             {
-                Navigate(_context.Token);
+                Navigate(_context.Token, TemplateModelItemType.Attribute);
                 _matches.Add(_context.CurrentItem);
                 return true;
             }
@@ -205,8 +208,8 @@ namespace Lorvivo.XmlDataEntry.TemplateModel
 
         private bool TryParseNameTest()
         {
-            // QName is tried first; the "*" and "prefix:*" branches below are wildcards that
-            // consume input without setting a usable name for Navigate.
+            // QName is tried first; the "*" and "prefix:*" branches below are wildcards, which
+            // Navigate takes as any child.
             if (_context.Enter(TryParseQName))
             {
                 return true;
@@ -332,8 +335,14 @@ namespace Lorvivo.XmlDataEntry.TemplateModel
         /// Moves to the first direct child with an exactly matching name. A missing child throws
         /// instead of returning false, so backtracking cannot recover from it.
         /// </summary>
-        private void Navigate(string step)
+        private void Navigate(string step, TemplateModelItemType type = TemplateModelItemType.Element)
         {
+            if (step.EndsWith("*"))
+            {
+                NavigateWildcard(type);
+                return;
+            }
+
             foreach (ITemplateModelItem item in _context.CurrentItem.Items)
             {
                 if (item.Name == step)
@@ -344,6 +353,34 @@ namespace Lorvivo.XmlDataEntry.TemplateModel
             }
 
             throw new Exception();
+        }
+
+        /// <summary>
+        /// A wildcard reaches every child element, or every attribute after "@". The rest of the
+        /// path, up to the next "|", is resolved from each child but the last by a navigator of its
+        /// own whose matches are added here; this one goes on from the last child.
+        /// </summary>
+        private void NavigateWildcard(TemplateModelItemType type)
+        {
+            List<ITemplateModelItem> children = new List<ITemplateModelItem>();
+            foreach (ITemplateModelItem item in _context.CurrentItem.Items)
+            {
+                if (item.ItemType == type) children.Add(item);
+            }
+
+            if (children.Count == 0) throw new Exception();
+
+            string rest = _context.Text.Substring(_context.Offset).Split('|')[0];
+            for (int i = 0; i < children.Count - 1; i++)
+            {
+                TemplateModelNavigator branch = new TemplateModelNavigator(children[i]);
+                if (branch.ResolveField("." + rest))
+                {
+                    // A field step tried first as "step/" comes here twice; each match is kept once.
+                    _matches.AddRange(branch.Matches.Where(m => !_matches.Contains(m)));
+                }
+            }
+            _context.CurrentItem = children[children.Count - 1];
         }
 
         #endregion

@@ -1,5 +1,6 @@
 using System;
 using System.Configuration;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Xml;
@@ -68,6 +69,16 @@ namespace Lorvivo.XmlDataEntry.Tests
             Assert.Equal(int.MaxValue, ((IntegerTemplateModelItem)person.FindItem("id")).MaxLength);
             DecimalTemplateModelItem salary = (DecimalTemplateModelItem)person.FindItem("Salary");
             Assert.Equal((0.5m, 99999.99m), (salary.MinValue, salary.MaxValue));
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("") { NumberFormat = { NumberDecimalSeparator = ",", NumberGroupSeparator = "." } };
+            try
+            {
+                Assert.Equal((0.5m, 99999.99m), (salary.MinValue, salary.MaxValue));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
             EnumerationTemplateModelItem grade = (EnumerationTemplateModelItem)person.FindItem("Grade");
             Assert.Equal(new[] { "Junior", "S" }, grade.EnumItems.Select(e => e.Label));
             Assert.Equal(new object[] { "J", "S" }, grade.EnumItems.Select(e => e.Value));
@@ -75,6 +86,14 @@ namespace Lorvivo.XmlDataEntry.Tests
             Assert.Equal(42m, age.ParseValue("42"));
             Assert.Equal(true, person.FindItem("Active").ParseValue("true"));
             Assert.Equal(new DateTime(2020, 1, 31), person.FindItem("StartDate").ParseValue("2020-01-31"));
+
+            // A type that refers back to its own element is expanded once; the inner element stays a leaf.
+            TemplateModelDocument tree = BuildInline(
+                "<xs:element name='Staff'><xs:complexType><xs:sequence><xs:element ref='Person'/></xs:sequence></xs:complexType></xs:element>" +
+                "<xs:element name='Person'><xs:complexType><xs:sequence><xs:element name='Manager' type='xs:string'/>" +
+                "<xs:element ref='Person' minOccurs='0' maxOccurs='unbounded'/></xs:sequence></xs:complexType></xs:element>");
+            Assert.Equal(new[] { "Manager", "Person" }, tree.FindItem("Person").Items.Select(i => i.Name));
+            Assert.False(tree.FindItem("Person").Items[1].HasChildren);
         }
 
         [Fact]
@@ -118,6 +137,13 @@ namespace Lorvivo.XmlDataEntry.Tests
             Assert.Empty(person.Constraints);
             Assert.Null(doc.GetConstraint("UniqueNickname"));
             Assert.Same(byName, person.FindItem("Manager").ForeignKeyConstraint);
+
+            Func<string, string, string[]> resolve = (selector, field) =>
+                TemplateModelNavigator.ResolveConstraint(doc, selector, field).Select(i => i.Name).ToArray();
+            Assert.Equal(new[] { "Person", "Office" }, resolve("Person|Office", "."));
+            Assert.Equal(new[] { "FullName", "id" }, resolve("Person", "FullName|@id"));
+            Assert.Equal(new[] { "Department", "Person", "Remarks", "Office" }, resolve("*", "."));
+            Assert.Equal(new[] { "id", "Team" }, resolve("Person", "@*"));
         }
 
         [Fact]
