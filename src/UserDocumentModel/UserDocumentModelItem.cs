@@ -580,6 +580,8 @@ namespace Lorvivo.XmlDataEntry.UserDocumentModel
 
         private void EvaluateConstraints()
         {
+            _errors.Clear();
+
             foreach (UniqueConstraint constraint in TemplateItem.Constraints)
             {
                 EvaluateConstraint(constraint);
@@ -593,8 +595,6 @@ namespace Lorvivo.XmlDataEntry.UserDocumentModel
         /// </summary>
         private void EvaluateConstraint(UniqueConstraint constraint)
         {
-            _errors.Clear();
-
             // find the nearest bounding element.
             var enclosingItem = this;
             while (enclosingItem != null && !ReferenceEquals(enclosingItem.TemplateItem, constraint.Scope))
@@ -779,7 +779,7 @@ namespace Lorvivo.XmlDataEntry.UserDocumentModel
                         EvaluateValidatity();
                     break;
                 case ItemValidity.Shallow:
-                    if (child.Validity == ItemValidity.Deep)
+                    if (child.Validity == ItemValidity.Deep || child.Items.Count == 0)
                         EvaluateValidatity();
                     break;
                 default:

@@ -49,9 +49,10 @@ namespace Lorvivo.XmlDataEntry.UserDocumentModel
             {
                 // '*' = wildcard any number
                 // '?' = any single character
-                var pattern = "^" + _value;
-                pattern = pattern.Replace("*", ".*");
-                pattern = pattern.Replace("?", ".");
+                // Other characters are escaped, so they match only themselves.
+                var pattern = "^" + Regex.Escape(_value);
+                pattern = pattern.Replace(@"\*", ".*");
+                pattern = pattern.Replace(@"\?", ".");
                 pattern += "$";
 
                 try

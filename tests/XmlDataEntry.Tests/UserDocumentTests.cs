@@ -96,6 +96,9 @@ namespace Lorvivo.XmlDataEntry.Tests
             Assert.Equal(ItemValidity.Invalid, age.Validity);
             Assert.Equal(ItemValidity.Invalid, person.Validity);
             Assert.Equal(ItemValidity.Shallow, doc.Validity);
+            Child(doc, "Department").Value = new string('x', 41);
+            Assert.Equal(ItemValidity.Invalid, doc.Validity);
+            Child(doc, "Department").Value = "Sales";
             age.Value = "40";
             Assert.Equal(ItemValidity.Deep, doc.Validity);
             Assert.Equal(ItemValidity.Deep, Child(doc.Items[2], "Salary").Validity);
@@ -108,6 +111,10 @@ namespace Lorvivo.XmlDataEntry.Tests
             otherId.Value = "1";
             Assert.Single(otherId.Errors);
             Assert.Equal(ItemValidity.Invalid, otherId.Validity);
+            UserDocumentModelItem otherCode = Child(doc.Items[2], "Code");
+            otherCode.Value = "ANN";
+            Assert.Single(otherCode.Errors);
+            Assert.Equal(ItemValidity.Invalid, otherCode.Validity);
         }
 
         [Fact]
@@ -169,6 +176,8 @@ namespace Lorvivo.XmlDataEntry.Tests
             Assert.Equal(new[] { "FullName=Ann Smith", "Manager=Ann Smith" }, find("*smith"));
             Assert.Equal(new[] { "FullName=Ann Smith", "FullName=Bob Smyth", "Manager=Ann Smith" }, find("/sm[iy]th$"));
             Assert.Empty(find("nobody"));
+            Child(doc, "Remarks").Value = "C++ (senior)";
+            Assert.Equal(new[] { "Remarks=C++ (senior)" }, find("c++ (*"));
         }
 
         [Fact]
