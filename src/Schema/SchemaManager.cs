@@ -132,9 +132,9 @@ namespace Lorvivo.XmlDataEntry.Schema
             _state[uri] = state;
           }
 
-          // The last URI segment is the cached file name, so two URIs ending in the same name
-          // share one file.
-          string identifier = uri.Segments.Last();
+          // The last URI segment, unescaped, is the cached file name, so two URIs ending in the
+          // same name share one file.
+          string identifier = Uri.UnescapeDataString(uri.Segments.Last());
 
           try
           {
@@ -163,7 +163,7 @@ namespace Lorvivo.XmlDataEntry.Schema
         }
         // Only the first URI's file is added directly. AddSchema gives it the cache folder as base
         // URI, so relative references in it resolve against the other cached files.
-        string pathName = Path.Combine(SchemaCacheFolder, UpdateUris[0].Segments.Last());
+        string pathName = Path.Combine(SchemaCacheFolder, Uri.UnescapeDataString(UpdateUris[0].Segments.Last()));
         AddSchema(pathName);
         // State is written only after every URI has either succeeded or fallen back to a cached
         // copy.
@@ -178,17 +178,21 @@ namespace Lorvivo.XmlDataEntry.Schema
 
     /// <summary>
     /// LastUpdate is first taken from the cached file's write time, so If-Modified-Since matches
-    /// what is on disk.
+    /// what is on disk; with no cached file it is cleared, so the source is fetched again.
     /// </summary>
     private void CheckForUpdates(SchemaState state)
     {
-      string identifier = state.SchemaUri.Segments.Last();
+      string identifier = Uri.UnescapeDataString(state.SchemaUri.Segments.Last());
       string pathName = System.IO.Path.Combine(SchemaCacheFolder, identifier);
       _trace.SafeInvoke(t => t.TraceEvent(TraceEventType.Information, 0, "Check for updates to {0}", state.SchemaUri));
       if (File.Exists(pathName))
       {
         FileInfo info = new FileInfo(pathName);
         state.LastUpdate = info.LastWriteTimeUtc;
+      }
+      else
+      {
+        state.LastUpdate = default(DateTime);
       }
       string scheme = state.SchemaUri.Scheme;
       switch (scheme)

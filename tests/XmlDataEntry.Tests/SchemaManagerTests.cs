@@ -67,6 +67,13 @@ namespace Lorvivo.XmlDataEntry.Tests
                 XDocument.Load(Path.Combine(_cache, "state.xml")).Descendants("Uri").Select(u => u.Value).OrderBy(u => u));
             Assert.Equal(new[] { "Checking for updates to: staff.xsd", "UnBump", "Checking for updates to: types.xsd", "UnBump" },
                 status.Calls);
+
+            string spaced = Path.Combine(_cache, "source", "staff copy.xsd");
+            Directory.CreateDirectory(Path.GetDirectoryName(spaced));
+            File.Copy(Data("staff.xsd"), spaced);
+            SchemaManager copied = NewManager(new Uri(spaced), types);
+            copied.CheckForUpdates();
+            Assert.True(copied.SchemaSet.IsCompiled);
         }
 
         [Fact]
@@ -90,6 +97,11 @@ namespace Lorvivo.XmlDataEntry.Tests
                 Assert.True(manager.LastSuccessfulConnection >= secondRun);
                 Assert.Equal(StaffTime, manager.DateOfOldestSchema);
                 Assert.Equal(TypesTime, manager.DateOfNewestSchema);
+
+                // A cached copy that is gone is fetched again, whatever the state remembers.
+                File.Delete(Path.Combine(_cache, "staff.xsd"));
+                NewManager(staff, types).CheckForUpdates();
+                Assert.Equal("staff.xsd 200", server.Requests[4]);
             }
 
             // The server is gone: the cached copies carry the run, and the failure is kept.
