@@ -29,8 +29,8 @@ namespace Lorvivo.XmlDataEntry.Framework.Services
     public override void Close()
     {
       base.Close();
-      // Closes the stream after the base listener has let it go.
-      _writer.Close();
+      // Closes the stream after the base listener has let it go; a second Close finds it gone.
+      _writer?.Close();
       _writer = null;
 
     }
