@@ -132,9 +132,8 @@ namespace Lorvivo.XmlDataEntry.Schema
             _state[uri] = state;
           }
 
-          // The last URI segment, unescaped, is the cached file name, so two URIs ending in the
-          // same name share one file.
-          string identifier = Uri.UnescapeDataString(uri.Segments.Last());
+          // Two URIs ending in the same name share one cached file.
+          string identifier = CacheFileName(uri);
 
           try
           {
@@ -163,7 +162,7 @@ namespace Lorvivo.XmlDataEntry.Schema
         }
         // Only the first URI's file is added directly. AddSchema gives it the cache folder as base
         // URI, so relative references in it resolve against the other cached files.
-        string pathName = Path.Combine(SchemaCacheFolder, Uri.UnescapeDataString(UpdateUris[0].Segments.Last()));
+        string pathName = Path.Combine(SchemaCacheFolder, CacheFileName(UpdateUris[0]));
         AddSchema(pathName);
         // State is written only after every URI has either succeeded or fallen back to a cached
         // copy.
@@ -177,12 +176,20 @@ namespace Lorvivo.XmlDataEntry.Schema
     #region Private method
 
     /// <summary>
+    /// A source's cached file is named after the last segment of its URI, unescaped.
+    /// </summary>
+    private static string CacheFileName(Uri uri)
+    {
+      return Uri.UnescapeDataString(uri.Segments.Last());
+    }
+
+    /// <summary>
     /// LastUpdate is first taken from the cached file's write time, so If-Modified-Since matches
     /// what is on disk; with no cached file it is cleared, so the source is fetched again.
     /// </summary>
     private void CheckForUpdates(SchemaState state)
     {
-      string identifier = Uri.UnescapeDataString(state.SchemaUri.Segments.Last());
+      string identifier = CacheFileName(state.SchemaUri);
       string pathName = System.IO.Path.Combine(SchemaCacheFolder, identifier);
       _trace.SafeInvoke(t => t.TraceEvent(TraceEventType.Information, 0, "Check for updates to {0}", state.SchemaUri));
       if (File.Exists(pathName))
@@ -259,7 +266,7 @@ namespace Lorvivo.XmlDataEntry.Schema
             if (Path.GetDirectoryName(state.SchemaUri.LocalPath) != SchemaCacheFolder
               && new FileInfo(state.SchemaUri.LocalPath).LastWriteTimeUtc > state.LastUpdate)
             {
-              File.Copy(state.SchemaUri.LocalPath, Path.Combine(SchemaCacheFolder, Path.GetFileName(state.SchemaUri.LocalPath)), true);
+              File.Copy(state.SchemaUri.LocalPath, pathName, true);
             }
             state.LastConnectionResult = null;
             state.LastSuccessfulConnection = DateTime.UtcNow;
