@@ -47,12 +47,19 @@ namespace Lorvivo.XmlDataEntry.TemplateModel
                     }
                 }
 
-                // Each entry is cast straight to XmlSchemaAttribute, so an attribute group
-                // reference declared directly on the type throws InvalidCastException here.
                 foreach (XmlSchemaObject xmlSchemaObject in xmlSchemaComplexType.Attributes)
                 {
-                    XmlSchemaAttribute xmlSchemaAttribute = (XmlSchemaAttribute)xmlSchemaObject;
-                    AddAttribute(xmlSchemaAttribute);
+                    if (xmlSchemaObject is XmlSchemaAttribute xmlSchemaAttribute)
+                    {
+                        AddAttribute(xmlSchemaAttribute);
+                    }
+                }
+
+                // The attributes of the groups the type refers to, nested groups included, come from
+                // the compiled attribute uses and follow the type's own.
+                foreach (XmlSchemaAttribute xmlSchemaAttribute in xmlSchemaComplexType.AttributeUses.Values)
+                {
+                    if (xmlSchemaAttribute.Parent is XmlSchemaAttributeGroup) AddAttribute(xmlSchemaAttribute);
                 }
             }
 
