@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Diagnostics;
+using System.Xml;
 using System.Xml.Schema;
 using Lorvivo.XmlDataEntry.ExtensionMethods;
 using Lorvivo.XmlDataEntry.Framework.Exceptions;
@@ -244,8 +245,9 @@ namespace Lorvivo.XmlDataEntry.TemplateModel
             if (name != null)
             {
                 // Resolution uses only the local name, so the delegate cannot tell apart two types
-                // with the same name in different namespaces.
-                XmlSchemaType baseSchemaType = _findTypeByNameDelegate(name);
+                // with the same name in different namespaces. A built-in base such as xs:string is
+                // declared in no schema of the set.
+                XmlSchemaType baseSchemaType = _findTypeByNameDelegate(name) ?? XmlSchemaType.GetBuiltInSimpleType(new XmlQualifiedName(name, XmlSchema.Namespace));
                 if (baseSchemaType != null)
                 {
                     _baseSchemaTypeInfo = new SchemaTypeInfo(baseSchemaType, _findTypeByNameDelegate);

@@ -94,6 +94,14 @@ namespace Lorvivo.XmlDataEntry.Tests
                 "<xs:element ref='Person' minOccurs='0' maxOccurs='unbounded'/></xs:sequence></xs:complexType></xs:element>");
             Assert.Equal(new[] { "Manager", "Person" }, tree.FindItem("Person").Items.Select(i => i.Name));
             Assert.False(tree.FindItem("Person").Items[1].HasChildren);
+
+            // Simple content extending a built-in type is a leaf of that type.
+            TemplateModelDocument measured = BuildInline(
+                "<xs:element name='Staff'><xs:complexType><xs:sequence><xs:element name='Person'><xs:complexType><xs:sequence>" +
+                "<xs:element name='Manager' type='xs:string'/><xs:element name='Length'><xs:complexType><xs:simpleContent>" +
+                "<xs:extension base='xs:decimal'><xs:attribute name='unit' type='xs:string'/></xs:extension></xs:simpleContent>" +
+                "</xs:complexType></xs:element></xs:sequence></xs:complexType></xs:element></xs:sequence></xs:complexType></xs:element>");
+            Assert.IsType<DecimalTemplateModelItem>(measured.FindItem("Length"));
         }
 
         [Fact]
